@@ -163,6 +163,7 @@ namespace SteadyHand.Tests
             Assert.Equal("Hourglass", section.text);
             Assert.Equal("no such label", Label("no such label").text);
             Assert.Equal("", Label("").text);
+            Assert.Null(Label(null).text);
 
             language.Value = UiLanguage.Chinese;
             string chinese = HourglassDescription(plugin);
