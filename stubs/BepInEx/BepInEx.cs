@@ -13,16 +13,13 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
+        // Only the name is read (for the plugin's log source); the GUID and version are not kept.
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
