@@ -42,14 +42,10 @@ namespace UnityEngine
         {
             get
             {
-                CultureInfo culture = CultureInfo.CurrentUICulture;
-                switch (culture.TwoLetterISOLanguageName)
+                switch (CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)
                 {
                     case "zh":
-                        string[] parts = culture.Name.Split('-');
-                        return parts.Any(p => p == "Hant" || p == "TW" || p == "HK" || p == "MO")
-                            ? SystemLanguage.ChineseTraditional
-                            : SystemLanguage.ChineseSimplified;
+                        return SystemLanguage.Chinese;
                     case "en":
                         return SystemLanguage.English;
                     default:
