@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
-using SystemString = System.String;
 
 namespace SteadyHand
 {
@@ -24,7 +23,7 @@ namespace SteadyHand
         // English -> Chinese pairs. AddPair can also fill the Chinese -> English
         // direction, so a translated label can be switched back. Text found in
         // neither map is left untouched.
-        private static readonly Dictionary<SystemString, SystemString> EnToCn = new Dictionary<SystemString, SystemString>(StringComparer.Ordinal)
+        private static readonly Dictionary<string, string> EnToCn = new Dictionary<string, string>(StringComparer.Ordinal)
         {
             { "General", "通用" },
             { "Language", "语言" },
@@ -44,16 +43,16 @@ namespace SteadyHand
         /// have no reverse entry. Switching them back to English relies on RefreshAll rewriting the
         /// tracked English text.
         /// </summary>
-        private static readonly Dictionary<SystemString, SystemString> CnToEn = new Dictionary<SystemString, SystemString>(StringComparer.Ordinal);
+        private static readonly Dictionary<string, string> CnToEn = new Dictionary<string, string>(StringComparer.Ordinal);
 
         /// <summary>
         /// A later call with the same English text overwrites the earlier Chinese value. Null or
         /// empty text on either side adds nothing.
         /// </summary>
-        internal static void AddPair(SystemString english, SystemString chinese, bool bothWays)
+        internal static void AddPair(string english, string chinese, bool bothWays)
         {
-            if (SystemString.IsNullOrEmpty(english) || SystemString.IsNullOrEmpty(chinese)) return;
-            if (SystemString.Equals(english, chinese, StringComparison.Ordinal)) return; // already equally legible
+            if (string.IsNullOrEmpty(english) || string.IsNullOrEmpty(chinese)) return;
+            if (string.Equals(english, chinese, StringComparison.Ordinal)) return; // already equally legible
             EnToCn[english] = chinese;
             if (bothWays) CnToEn[chinese] = english;
         }
@@ -73,7 +72,7 @@ namespace SteadyHand
         private sealed class TrackedLabel
         {
             internal WeakReference Target;
-            internal SystemString English;
+            internal string English;
         }
 
         /// <summary>
@@ -83,11 +82,11 @@ namespace SteadyHand
         /// Example: the hourglass description arriving in Chinese while English is active is
         /// replaced by HourglassEn. The prefix returns void, so the original setter always runs.
         /// </summary>
-        private static void Translate(ref SystemString __0, object __instance)
+        private static void Translate(ref string __0, object __instance)
         {
-            if (SystemString.IsNullOrEmpty(__0)) return;
-            SystemString text = __0;
-            SystemString english, chinese;
+            if (string.IsNullOrEmpty(__0)) return;
+            string text = __0;
+            string english, chinese;
             if (EnToCn.TryGetValue(text, out chinese)) english = text;
             else if (CnToEn.TryGetValue(text, out english)) chinese = text;
             else return;
@@ -102,10 +101,10 @@ namespace SteadyHand
         /// tracks nothing, so RefreshAll has no components to update when this prefix is the one
         /// installed.
         /// </summary>
-        private static void TranslateOnly(ref SystemString __0)
+        private static void TranslateOnly(ref string __0)
         {
-            if (SystemString.IsNullOrEmpty(__0)) return;
-            SystemString chinese;
+            if (string.IsNullOrEmpty(__0)) return;
+            string chinese;
             if (!EnToCn.TryGetValue(__0, out chinese)) return;
             if (SteadyHandPlugin.Chinese) __0 = chinese;
         }
@@ -114,7 +113,7 @@ namespace SteadyHand
         /// Components are matched by reference, and one already tracked just gets its English text
         /// replaced, so each appears at most once.
         /// </summary>
-        private static void Track(object instance, SystemString english)
+        private static void Track(object instance, string english)
         {
             if (instance == null) return;
             for (int i = 0; i < Tracked.Count; i++)
@@ -170,7 +169,7 @@ namespace SteadyHand
         /// without a writable text property costs one reflection lookup and then always returns
         /// false.
         /// </summary>
-        private static bool SetText(object target, SystemString english)
+        private static bool SetText(object target, string english)
         {
             Type type = target.GetType();
             if (!TextSetters.TryGetValue(type, out PropertyInfo prop))
@@ -200,7 +199,7 @@ namespace SteadyHand
         /// exception is logged at debug level and ends work on this type, but patches applied
         /// before it still count.
         /// </summary>
-        private static int PatchTextSetter(Harmony harmony, HarmonyMethod prefix, HashSet<MethodInfo> seen, SystemString typeName, SystemString assemblyName)
+        private static int PatchTextSetter(Harmony harmony, HarmonyMethod prefix, HashSet<MethodInfo> seen, string typeName, string assemblyName)
         {
             int count = 0;
             try
@@ -238,7 +237,7 @@ namespace SteadyHand
         /// 0; for example, without TextMeshPro loaded only UnityEngine.UI.Text can add to the
         /// count.
         /// </summary>
-        private static int PatchEverything(Harmony harmony, SystemString prefixName)
+        private static int PatchEverything(Harmony harmony, string prefixName)
         {
             MethodInfo prefixMethod = typeof(ConfigLabels).GetMethod(prefixName, BindingFlags.NonPublic | BindingFlags.Static);
             if (prefixMethod == null) return 0;
@@ -252,7 +251,7 @@ namespace SteadyHand
             return count;
         }
 
-        private static Type FindType(SystemString typeName, SystemString assemblyName)
+        private static Type FindType(string typeName, string assemblyName)
         {
             // Tries the assembly-qualified name first, then scans loaded assemblies whose simple
             // name equals assemblyName, and returns null if neither finds the type.
@@ -288,8 +287,8 @@ namespace SteadyHand
                         object locale = managerType.GetProperty("ActiveLocale")?.GetValue(manager, null);
                         object localeReference = locale?.GetType().GetProperty("LocaleReference")?.GetValue(locale, null);
                         object identifier = localeReference?.GetType().GetProperty("Identifier")?.GetValue(localeReference, null);
-                        SystemString code = identifier?.GetType().GetProperty("Code")?.GetValue(identifier, null) as SystemString;
-                        if (!SystemString.IsNullOrEmpty(code)) return code.StartsWith("zh", StringComparison.OrdinalIgnoreCase);
+                        string code = identifier?.GetType().GetProperty("Code")?.GetValue(identifier, null) as string;
+                        if (!string.IsNullOrEmpty(code)) return code.StartsWith("zh", StringComparison.OrdinalIgnoreCase);
                     }
                 }
             }
