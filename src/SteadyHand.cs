@@ -97,16 +97,16 @@ namespace SteadyHand
             if (entry == null) return;
             try
             {
-                FieldInfo prop = typeof(ConfigEntryBase).GetField("<Description>k__BackingField",
+                FieldInfo descriptionField = typeof(ConfigEntryBase).GetField("<Description>k__BackingField",
                     BindingFlags.Instance | BindingFlags.NonPublic);
-                if (prop == null) return;
-                object description = prop.GetValue(entry);
+                if (descriptionField == null) return;
+                object description = descriptionField.GetValue(entry);
                 if (description == null) return;
-                FieldInfo desc = description.GetType().GetField("<Description>k__BackingField",
+                FieldInfo textField = description.GetType().GetField("<Description>k__BackingField",
                     BindingFlags.Instance | BindingFlags.NonPublic);
-                if (desc == null) return;
-                desc.SetValue(description, text);
-                prop.SetValue(entry, description);
+                if (textField == null) return;
+                textField.SetValue(description, text);
+                descriptionField.SetValue(entry, description);
             }
             catch
             {
